@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Triangle
+{
+    public partial class App : Application
+    {
+    }
+}
