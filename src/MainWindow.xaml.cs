@@ -143,7 +143,7 @@ namespace Triangle
                 if (colorDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     // The dialog gives a System.Drawing color, converted here to OpenTK's Color4.
-                    SetBackgroundColor((Color4)colorDialog.Color);
+                    SetBackgroundColor(colorDialog.Color);
                 }
             }
         }
