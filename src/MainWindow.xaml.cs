@@ -9,7 +9,7 @@ namespace Triangle
     public partial class MainWindow : Window
     {
         private int program;
-        private int n;
+        private int vertexCount;
         private Color4 backgroundColor = Color4.Black;
         private string infoFileName = "info.txt";
         private string vShaderSource =
@@ -56,8 +56,8 @@ namespace Triangle
                 return;
             }
 
-            n = InitVertexBuffers();
-            if (n < 0)
+            vertexCount = InitVertexBuffers();
+            if (vertexCount < 0)
             {
                 File.AppendAllText(infoFileName, "Failed to set the vertex information");
                 return;
@@ -125,7 +125,7 @@ namespace Triangle
 
         private void DrawTriangle()
         {
-            GL.DrawArrays(PrimitiveType.Triangles, 0, n);
+            GL.DrawArrays(PrimitiveType.Triangles, 0, vertexCount);
         }
 
         private void SetBackgroundColor(Color4 color)
